@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace FenveZo
+{
+  public partial class App : Application
+  {
+  }
+}
