@@ -109,7 +109,7 @@ namespace SelmeRel
       }
       catch (ConfigurationErrorsException)
       {
-        MessageBox.Show("SelmeRel", "Error reading app settings");
+        MessageBox.Show("Error reading app settings", "SelmeRel");
       }
     }
 
@@ -149,7 +149,7 @@ namespace SelmeRel
       }
       catch (ConfigurationErrorsException)
       {
-        MessageBox.Show("SelmeRel", "Error writing app settings");
+        MessageBox.Show("Error writing app settings", "SelmeRel");
       }
     }
 
