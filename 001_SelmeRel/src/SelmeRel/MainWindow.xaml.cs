@@ -333,8 +333,8 @@ namespace SelmeRel
       {
         // Index 1 maps to 2 and index 2 maps to 3 because the enum has no value 1. For example,
         // "Blue" at index 2 sends 3.
-        Int32 index = comboBoxReleasedColor.SelectedIndex > 0 ? (comboBoxReleasedColor.SelectedIndex + 1) : 0;
-        ledColorReleased = (ObsalinPushButtonWPLib.LED_LIGHT_COLOR)index;
+        Int32 color = comboBoxReleasedColor.SelectedIndex > 0 ? (comboBoxReleasedColor.SelectedIndex + 1) : 0;
+        ledColorReleased = (ObsalinPushButtonWPLib.LED_LIGHT_COLOR)color;
         ObsalinPushButtonWPLib.ObsalinPushButtonWP_SetReleasedColor((Int32)ledColorReleased);
       }
     }
@@ -347,8 +347,8 @@ namespace SelmeRel
       if (IsDeviceOpened == true)
       {
         // Same mapping as for the released colour: index 0, 1, 2 becomes 0, 2, 3.
-        Int32 index = comboBoxPressedColor.SelectedIndex > 0 ? (comboBoxPressedColor.SelectedIndex + 1) : 0;
-        ledColorPressed = (ObsalinPushButtonWPLib.LED_LIGHT_COLOR)index;
+        Int32 color = comboBoxPressedColor.SelectedIndex > 0 ? (comboBoxPressedColor.SelectedIndex + 1) : 0;
+        ledColorPressed = (ObsalinPushButtonWPLib.LED_LIGHT_COLOR)color;
         ObsalinPushButtonWPLib.ObsalinPushButtonWP_SetPressedColor((Int32)ledColorPressed);
       }
     }
